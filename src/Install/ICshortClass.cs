@@ -1,0 +1,8 @@
+namespace RenneRo.Install
+{
+    internal interface ICshortClass
+    {
+        void CheckNewShortClass(string sourcePath);
+        void CreateShortClass();
+    }
+}
