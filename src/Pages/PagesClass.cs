@@ -293,5 +293,21 @@ namespace RenneRo.Pages
             w.BNext.IsEnabled = true;
             w.BBack.IsEnabled = false;
         }
+
+        /// <summary>
+        /// Завершение установки дилера
+        /// </summary>
+        public void DoneDealer()
+        {
+            w.DoneDealer();
+        }
+
+        /// <summary>
+        /// Завершение установки производителя
+        /// </summary>
+        public void DoneProizv()
+        {
+            w.DoneProizv();
+        }
     }
 }
