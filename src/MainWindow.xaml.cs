@@ -552,7 +552,7 @@ namespace RenneRo
                 if (sc.idShortCut == "2" && sc.Create == true)
                 {
                     path = Environment.GetFolderPath(Environment.SpecialFolder.Desktop) + "\\NorviNoLazer.lnk";
-                    IWshShortcutName = GlobalClass.mainFolder + "\\NorviNoLazer.exe";
+                    IWshShortcutName = GlobalClass.mainFolder + "\\NorviNoLaser.exe";
                     if (File.Exists(IWshShortcutName))
                     {
                         this.CreateShortCut(path, IWshShortcutName);
@@ -629,8 +629,22 @@ namespace RenneRo
             return stringBuilder.ToString();
         }
 
+        // Записываем логин и пароль производителя
         public void WriteLoginTemp()
         {
+            try
+            {
+                if (!Directory.Exists(GlobalClass.publicFolder)) { Directory.CreateDirectory(GlobalClass.publicFolder); }
+
+                INIClass iniClass = new INIClass(GlobalClass.publicFolder + @"\CurrSettings.ini");
+                iniClass.Write("Login", saveLogin, "Login");
+                // Пароль хранится зашифрованным, ключ - хеш логина
+                iniClass.Write("Pass", EncryptClass.Encrypt(savePass, GetStringHash(saveLogin)), "Login");
+            }
+            catch (Exception exp)
+            {
+                this.WriteLog("INI", exp.Message);
+            }
         }
 
         // Удаление ярлыков на рабочем столе
@@ -820,7 +834,7 @@ namespace RenneRo
         #region Window Func
 
         /// <summary>
-        /// Confirming exit on a dealer page 4 or a manufacturer page 5 runs the finish routine.
+        /// Confirming exit on a dealer page 4 or a manufacturer page 7 runs the finish routine.
         /// That routine ends the process with Environment.Exit, so the rest of the normal close
         /// does not happen. Answering No cancels the close.
         /// </summary>
@@ -835,7 +849,7 @@ namespace RenneRo
                 {
                     this.DoneDealer();
                 }
-                else if (GlobalClass.numPage == 5 && GlobalClass.typeInstall == 1)
+                else if (GlobalClass.numPage == 7 && GlobalClass.typeInstall == 1)
                 {
                     this.DoneProizv();
                 }

@@ -236,12 +236,14 @@ namespace RenneRo.Pages
             {
                 GlobalClass.numPage = 6;
                 w.GProizvInstall.Visibility = Visibility.Hidden;
+                GlobalClass.mainFolder = appPath;
                 w.sc.CheckNewShortClass(appPath);
             }
             else
             {
                 GlobalClass.numPage = 3;
                 w.GDealer.Visibility = Visibility.Hidden;
+                GlobalClass.mainFolder = appPathDealer;
                 w.sc.CheckNewShortClass(appPathDealer);
             }
 
