@@ -98,7 +98,6 @@ namespace RenneRo.Stubs
                 }
                 context.Response.StatusCode = status;
                 byte[] bytes = Encoding.UTF8.GetBytes(answer == null ? "" : JsonConvert.SerializeObject(answer));
-                context.Response.ContentType = "application/json";
                 context.Response.OutputStream.Write(bytes, 0, bytes.Length);
                 context.Response.Close();
             }
