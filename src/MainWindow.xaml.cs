@@ -508,10 +508,8 @@ namespace RenneRo
                 {
                     string curFile = file.Replace(".mdb", "");
                     // The backup name gets a time stamp before its extension, for example
-                    // "DataBase (dd.MM.yyyy_hh-mm-ss).mdb". hh is a 12-hour hour, so morning and
-                    // evening copies can share a name, and then the later copy replaces the
-                    // earlier one.
-                    curFile += " (" + DT.ToString("dd.MM.yyyy_hh-mm-ss") + ").mdb";
+                    // "DataBase (dd.MM.yyyy_HH-mm-ss).mdb", with a 24-hour hour.
+                    curFile += " (" + DT.ToString("dd.MM.yyyy_HH-mm-ss") + ").mdb";
                     // Replacing the root with the BackUp root keeps the file's place relative to
                     // the dealer folder.
                     File.Copy(file, curFile.Replace(pathDealer, pathBackUp), true);
@@ -731,6 +729,10 @@ namespace RenneRo
             // Create Shell/Open key
             RegistryKey openCommandKey = exeFileTypeKey.CreateSubKey("Shell");
             openCommandKey.SetValue(string.Empty, "Open");
+
+            // Create Shell/Open/Command key: the application opens the file
+            RegistryKey commandKey = openCommandKey.CreateSubKey(@"Open\Command");
+            commandKey.SetValue(string.Empty, "\"" + applicationExecutablePath + "\" \"%1\"");
         }
 
         // Запуск обновления
@@ -979,7 +981,7 @@ namespace RenneRo
 
         private void TBLinkLic_Click(object sender, RoutedEventArgs e)
         {
-            System.Diagnostics.Process.Start(sql.LinkLic);
+            if (sql?.LinkLic != null) { System.Diagnostics.Process.Start(sql.LinkLic); }
         }
 
         private void IProizvAd_MouseDown(object sender, MouseButtonEventArgs e)

@@ -89,7 +89,7 @@ namespace RenneRo
                 JsonDocument json = JsonDocument.Parse(jsonString);
                 if (json.RootElement.TryGetProperty("path_file_new_version", out JsonElement firmElement))
                 {
-                    PathFileNewVersion = firmElement.GetString();
+                    PathFileNewVersion = firmElement.GetString() ?? "";
                 }
                 else
                 {

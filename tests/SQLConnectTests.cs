@@ -27,6 +27,7 @@ namespace RenneRo.Tests
                 server.AddAccount("maker", "pass word", "http://files.test/Maker.zip", "MakerApp", true);
                 server.AddAccount("nofile", "p", "", "MakerApp", false);
                 server.AddAccount("nopay", "p", "http://files.test/Maker.zip", "MakerApp", null);
+                server.AddAccount("nullfile", "p", null, "MakerApp", true);
                 SQLConnect sql = new SQLConnect(server.Url, server.Url);
 
                 Assert.Equal(0, await sql.CheckProizv("maker", "pass word"));
@@ -37,6 +38,7 @@ namespace RenneRo.Tests
                 Assert.Equal(2, await sql.CheckProizv("maker", "wrong"));
                 Assert.Equal(1, await sql.CheckProizv("nofile", "p"));
                 Assert.Equal(3, await sql.CheckProizv("nopay", "p"));
+                Assert.Equal(1, await sql.CheckProizv("nullfile", "p"));
             }
         }
 

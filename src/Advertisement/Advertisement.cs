@@ -120,7 +120,7 @@ namespace RenneRo.Advertisement
             }
             catch (Exception ex)
             {
-
+                currentAdIndex = index;
             }
         }
 

@@ -75,7 +75,7 @@ namespace RenneRo.BackUpFolder
             string destTempoDirectory = GlobalClass.publicFolder;
             destTempoDirectory += @"\BackUp\";
             Directory.CreateDirectory(destTempoDirectory);
-            destTempoDirectory += Data.ToString("dd.MM.yyyy_hh-mm-ss");
+            destTempoDirectory += Data.ToString("dd.MM.yyyy_HH-mm-ss");
             Directory.CreateDirectory(destTempoDirectory);
 
             double I = 0;
@@ -109,6 +109,7 @@ namespace RenneRo.BackUpFolder
             {
                 if (newPath.Contains(@"NorviNoDealer\SettingsPath._ec") || newPath.Contains(@"NorviNoDealer\CurrSettings.ini") || newPath.Contains(@"NorviNoDealer\Settings.ini") || newPath.Contains(@"NorviNoDealer\DataBase.mdb"))
                 {
+                    Directory.CreateDirectory(Path.GetDirectoryName(newPath.Replace(destDirectory, destTempoDirectory)));
                     File.Copy(newPath, newPath.Replace(destDirectory, destTempoDirectory), true);
                     currentProgress = i / I;
 

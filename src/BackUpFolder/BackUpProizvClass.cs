@@ -77,7 +77,7 @@ namespace RenneRo.BackUpFolder
             string destTempoDirectory = GlobalClass.publicFolder;
             destTempoDirectory += @"\BackUp\";
             Directory.CreateDirectory(destTempoDirectory);
-            destTempoDirectory += Data.ToString("dd.MM.yyyy_hh-mm-ss");
+            destTempoDirectory += Data.ToString("dd.MM.yyyy_HH-mm-ss");
             Directory.CreateDirectory(destTempoDirectory);
 
             double I = 0;
@@ -111,6 +111,7 @@ namespace RenneRo.BackUpFolder
             {
                 if (newPath.Contains(@"NorviNo\SettingsPath._ec") || newPath.Contains(@"NorviNo\CurrSettings.ini") || newPath.Contains(@"NorviNo\Settings.ini") || newPath.Contains(@"NorviNo\DataBase.mdb"))
                 {
+                    Directory.CreateDirectory(Path.GetDirectoryName(newPath.Replace(destDirectory, destTempoDirectory)));
                     File.Copy(newPath, newPath.Replace(destDirectory, destTempoDirectory), true);
                     currentProgress = i / I;
 

@@ -86,7 +86,14 @@ namespace RenneRo.Install
                 myWebClient.DownloadFileAsync(myStringWebResource, pathArchive);
                 myWebClient.DownloadFileCompleted += (sender, args) =>
                 {
-                    StartExtract();
+                    if (args.Error != null)
+                    {
+                        w.WriteLog("Dealer", "Ошибка при скачивании архива. Ошибка: " + args.Error.Message);
+                    }
+                    else
+                    {
+                        StartExtract();
+                    }
                 };
             }
             catch (Exception ex)
@@ -143,7 +150,10 @@ namespace RenneRo.Install
         /// </summary>
         private void worker_Completed(object sender, RunWorkerCompletedEventArgs e)
         {
-            w.PC.CreateShortCuts(false);
+            if (e.Error == null)
+            {
+                w.PC.CreateShortCuts(false);
+            }
          }
 
         /// <summary>
@@ -242,6 +252,7 @@ namespace RenneRo.Install
             catch (Exception ex)
             {
                 w.WriteLog("Dealer", "Ошибка при распаковке архива. Ошибка: " + ex.Message);
+                throw;
             }
         }
     }

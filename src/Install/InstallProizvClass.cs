@@ -81,6 +81,7 @@ namespace RenneRo.Install
             }
             catch (Exception ex)
             {
+                w.WriteLog("Proizv", "Ошибка при скачивании файла. Ошибка: " + ex.Message);
             }
 
         }
@@ -131,7 +132,10 @@ namespace RenneRo.Install
         {
 
             w.advertisement.StopTimer();
-            w.PC.CreateShortCuts(true);
+            if (e.Error == null)
+            {
+                w.PC.CreateShortCuts(true);
+            }
         }
 
         private void workerProizv_DoWork(System.Object sender, DoWorkEventArgs e)
@@ -221,6 +225,7 @@ namespace RenneRo.Install
             catch (Exception ex)
             {
                 w.WriteLog("Proizv", "Ошибка при распаковке архива. Ошибка: " + ex.Message);
+                throw;
             }
         }
 
